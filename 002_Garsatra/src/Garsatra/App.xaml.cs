@@ -132,8 +132,8 @@ namespace Garsatra
 			var assembly = ApplicationResolver.GetLibraryAssembly();
 			if (assembly == null)
 			{
-				var wnd = new AlertManagerWeb(Resources.ErrorWindow_Title, Resources.ErrorWindow,
-							Resources.ErrorWindow_Feedback, "OK", OpenGuide);
+				var wnd = new AlertManagerWeb(Garsatra.Properties.Resources.ErrorWindow_Title, Garsatra.Properties.Resources.ErrorWindow,
+							Garsatra.Properties.Resources.ErrorWindow_Feedback, "OK", OpenGuide);
 
 				wnd.ShowDialog();
 				
@@ -215,7 +215,7 @@ namespace Garsatra
 					var processStartInfo = new ProcessStartInfo(updaterPath) {UseShellExecute = true};
 					if (forceUpdate)
 					{
-						processStartInfo.Arguments = "/forceupdate";
+						processStartInfo.Arguments = "/nsup";
 					}
 					Process.Start(processStartInfo);
 				}
@@ -249,8 +249,8 @@ namespace Garsatra
 								scope.User.Email = email;
 							});
 							
-							var wnd = new AlertManagerWeb(Resources.ErrorWindow_Title, Resources.ErrorWindow,
-								Resources.ErrorWindow_Feedback, "OK", OpenGuide, email);
+							var wnd = new AlertManagerWeb(Garsatra.Properties.Resources.ErrorWindow_Title, Garsatra.Properties.Resources.ErrorWindow,
+								Garsatra.Properties.Resources.ErrorWindow_Feedback, "OK", OpenGuide, email);
 
 							wnd.ShowDialog();
 
@@ -264,8 +264,8 @@ namespace Garsatra
 						}
 						else
 						{
-							var wnd = new AlertManagerWeb(Resources.ErrorWindow_Title, Resources.ErrorWindow,
-								Resources.ErrorWindow_Feedback, "OK", OpenGuide);
+							var wnd = new AlertManagerWeb(Garsatra.Properties.Resources.ErrorWindow_Title, Garsatra.Properties.Resources.ErrorWindow,
+								Garsatra.Properties.Resources.ErrorWindow_Feedback, "OK", OpenGuide);
 
 							wnd.ShowDialog();
 

@@ -12,6 +12,9 @@ namespace Garsatra.Annotations
 		public string Name { get; }
 	}
 
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Delegate)]
+	public sealed class NotNullAttribute : Attribute { }
+
 	[AttributeUsage(AttributeTargets.Parameter)]
 	public sealed class InvokerParameterNameAttribute : Attribute { }
 
