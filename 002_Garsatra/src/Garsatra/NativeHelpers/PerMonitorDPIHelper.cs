@@ -11,7 +11,7 @@ namespace NativeHelpers
 
 		public static void SetPerMonitorDPIAware()
 		{
-			Marshal.ThrowExceptionForHR(SetProcessDpiAwareness(ProcessPerMonitorDpiAware));
+			SetProcessDpiAwareness(ProcessPerMonitorDpiAware);
 		}
 	}
 }
