@@ -111,6 +111,8 @@ namespace Updater
                 if (File.Exists(filePath))
                 {
                     JObject settings;
+                    bool needWrite = false;
+
                     using (StreamReader file = File.OpenText(filePath))
                     using (JsonTextReader reader = new JsonTextReader(file))
                     {
@@ -122,8 +124,13 @@ namespace Updater
                         else
                         {
                             settings.Add("channel", channel);
-                            File.WriteAllText(filePath, settings.ToString());
+                            needWrite = true;
                         }
+                    }
+
+                    if (needWrite)
+                    {
+                        File.WriteAllText(filePath, settings.ToString());
                     }
                 }
             }
@@ -231,6 +238,16 @@ namespace Updater
             if (noAutoStart)
             {
                 args += " /noautostart";
+            }
+
+            if (channel == "beta")
+            {
+                args += " /beta";
+            }
+
+            if (forceUpdate)
+            {
+                args += " /nsup";
             }
 
             string destPath = Path.Combine(updaterPath, updater.Filename);
@@ -945,7 +962,10 @@ namespace Updater
                                 SendNotification();
                             }
 
-                            startAfterUpdate = true;
+                            if (!noAutoStart)
+                            {
+                                startAfterUpdate = true;
+                            }
                         }
 
                         foreach (UpdaterItem item in updateResult.Items)
