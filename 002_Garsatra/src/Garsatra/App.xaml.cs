@@ -122,6 +122,11 @@ namespace Garsatra
 				}
 				catch {}
 			}
+			else
+			{
+				Shutdown();
+				return;
+			}
 			
 			try
 			{
@@ -235,8 +240,8 @@ namespace Garsatra
 		{
 			try
 			{
-				var instance = Activator.CreateInstance(GarsatraAssembly);
-				var method = GarsatraAssembly.GetMethod("GetUserEmail");
+				var instance = GarsatraAssembly != null ? Activator.CreateInstance(GarsatraAssembly) : null;
+				var method = GarsatraAssembly?.GetMethod("GetUserEmail");
 				var result = method?.Invoke(instance, null);
 				
 				switch (result)
@@ -278,8 +283,8 @@ namespace Garsatra
 						break;
 				}
 
-				EventLog.WriteEntry(ApplicationName, e.Exception.ToString(), EventLogEntryType.Error, 1000);
 				SentrySdk.CaptureException(e.Exception);
+				EventLog.WriteEntry(ApplicationName, e.Exception.ToString(), EventLogEntryType.Error, 1000);
 			}
 			catch (Exception exception)
 			{
