@@ -35,15 +35,20 @@ namespace Core.Executable.Helpers
 
         public static string GetOsSerialNumber()
         {
-            var osInfo = new ManagementClass("Win32_OperatingSystem");
-            var instances = osInfo.GetInstances();
-            var serialNumber = string.Empty;
-            foreach (ManagementObject os in instances)
+            using (var osInfo = new ManagementClass("Win32_OperatingSystem"))
+            using (var instances = osInfo.GetInstances())
             {
-                serialNumber = os.Properties["SerialNumber"].Value.ToString();
-                break;
+                var serialNumber = string.Empty;
+                foreach (ManagementObject os in instances)
+                {
+                    using (os)
+                    {
+                        serialNumber = os.Properties["SerialNumber"].Value.ToString();
+                    }
+                    break;
+                }
+                return serialNumber;
             }
-            return serialNumber;
         }
         public static bool IsWindowsServer()
         {
