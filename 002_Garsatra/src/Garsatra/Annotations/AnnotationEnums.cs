@@ -45,12 +45,12 @@ namespace Garsatra.Annotations
     [Flags]
     public enum CollectionAccessType
     {
-        /// <summary>
-        /// UpdatedContent is 2 | 4 = 6, so it also includes ModifyExistingContent.
-        /// </summary>
         None = 0,
         Read = 1,
         ModifyExistingContent = 2,
+        /// <summary>
+        /// UpdatedContent is 2 | 4 = 6, so it also includes ModifyExistingContent.
+        /// </summary>
         UpdatedContent = ModifyExistingContent | 4
     }
 }
