@@ -26,7 +26,7 @@ namespace Garsatra
 	/// </summary>
 	public partial class App
 	{
-		private static Type GarsatraAssembly { get; set; }
+		private static Type GarsatraRunType { get; set; }
 
 
 		private static readonly string ApplicationName = Assembly.GetEntryAssembly()?.GetName().Name;
@@ -156,7 +156,7 @@ namespace Garsatra
 			{
 				var type = assembly.GetType("Garsatra.GarsatraRun");
 
-				GarsatraAssembly = type;
+				GarsatraRunType = type;
 				
 				var instance = Activator.CreateInstance(type);
 
@@ -240,8 +240,8 @@ namespace Garsatra
 		{
 			try
 			{
-				var instance = GarsatraAssembly != null ? Activator.CreateInstance(GarsatraAssembly) : null;
-				var method = GarsatraAssembly?.GetMethod("GetUserEmail");
+				var instance = GarsatraRunType != null ? Activator.CreateInstance(GarsatraRunType) : null;
+				var method = GarsatraRunType?.GetMethod("GetUserEmail");
 				var result = method?.Invoke(instance, null);
 				
 				switch (result)
