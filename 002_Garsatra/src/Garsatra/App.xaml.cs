@@ -162,8 +162,8 @@ namespace Garsatra
 
 				var runMethod = type.GetMethod("Run");
 				
-				var need_shutdown_event = type.GetEvent("NeedShutdown");
-				need_shutdown_event.AddEventHandler(instance, Delegate.CreateDelegate(need_shutdown_event.EventHandlerType, this, "Handle_Shutdown"));
+				var needShutdownEvent = type.GetEvent("NeedShutdown");
+				needShutdownEvent.AddEventHandler(instance, Delegate.CreateDelegate(needShutdownEvent.EventHandlerType, this, "Handle_Shutdown"));
 
 				runMethod?.Invoke(instance, new object[] { parameters });
 			}
