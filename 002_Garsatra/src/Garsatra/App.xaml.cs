@@ -93,7 +93,7 @@ namespace Garsatra
 
 				try
 				{
-					string filesPath = System.IO.Path.Combine(_updaterPath, "files.json");
+					string filesPath = Path.Combine(_updaterPath, "files.json");
 					bool needStartUpdater = false;
 					if (File.Exists(filesPath))
 					{
@@ -130,7 +130,7 @@ namespace Garsatra
 			
 			try
 			{
-				NativeHelpers.PerMonitorDPIHelper.SetPerMonitorDPIAware();
+				PerMonitorDPIHelper.SetPerMonitorDPIAware();
 			}
 			catch {}
 
